@@ -5,8 +5,6 @@ using System.Data.SqlServerCe;
 using System.Collections;
 using System.Collections.Generic;
 
-using BelviMex.WS;
-using BelviMex.Data;
 
 
 namespace BelviMex
@@ -103,7 +101,7 @@ namespace BelviMex
             // DeviceID always comes from the device. A DeviceID line in the file is written by
             // Save but ignored here.
             DeviceID = NativeMethods.GetDeviceID();
-            AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            AppPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             SettingsPath = AppPath + "\\settings.txt";
 
             //initialize variables

@@ -5,7 +5,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using Microsoft.WindowsCE.Forms;
-using OpenNETCF.Win32;
 using OpenNETCF.WindowsCE;
 
 namespace BelviMex
