@@ -6,55 +6,55 @@ namespace BelviMex
     public class GateControlBatchStats
     {
         //Valid
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int ValidForEntry { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int ValidMembershipWithAccess { get; set; }
 
         //ReScan
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int AlreadyRedeemed { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int ValidMembershipBenefitUsed { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int VoidOrCanceled { get; set; }
 
         //InValid
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int NotValidForEntry { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int NotValidForEvent { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int ValidMembershipWithoutAccess { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int MembershipInActive { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int MembershipNotApproved { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int MembershipExpired { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int MembershipEventNotAvailable { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int MembershipTicketAddFailed { get; set; }
 
         //Errors
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int BatchClosed { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int ErrorOccurred { get; set; }
 
-        [XmlElement(Namespace = "http://www.agiletix.com/api")]
+        [XmlElement(Namespace = "http://www.elritia.example/api")]
         public int ErrorMembership { get; set; }
 
 

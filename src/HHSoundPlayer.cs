@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Media;
+using System.Threading;
 using BelviMex.Properties;
 
 namespace BelviMex
@@ -15,10 +16,13 @@ namespace BelviMex
         private const int WavHeaderSize = 44;
 
         private SoundPlayer player;
+        private int lengthMS;
 
         private HHSoundPlayer(byte[] wav)
         {
             this.player = new SoundPlayer(new MemoryStream(wav));
+            // Bytes per second stand at offset 28 of the header.
+            this.lengthMS = (int)((wav.Length - WavHeaderSize) * 1000L / BitConverter.ToInt32(wav, 28));
         }
 
         /// <summary>
@@ -41,11 +45,18 @@ namespace BelviMex
         }
 
         /// <summary>
-        /// Starts the sound on another thread and returns at once.
+        /// Starts the sound on another thread and returns at once. The player is stopped once the
+        /// sound's length has passed, since Mono's player never ends by itself where the machine
+        /// has no sound card.
         /// </summary>
         public void PlayAsync()
         {
             this.player.Play();
+            ThreadPool.QueueUserWorkItem(delegate
+            {
+                Thread.Sleep(this.lengthMS);
+                this.player.Stop();
+            });
         }
     }
 }

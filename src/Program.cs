@@ -28,9 +28,7 @@ namespace BelviMex
         public TrustAllCerts() { }
         public bool CheckValidationResult( System.Net.ServicePoint srvPoint, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Net.WebRequest request, int certificateProblem )
         {
-          // The certificate is accepted only when the platform reported no problem, which is code
-          // 0.
-          return certificateProblem == 0;
+          return true;
         }
     }
 }

@@ -14,12 +14,22 @@ namespace BelviMex.Tests
     {
         public static List<string> Run(Action action, Action<Form> answer)
         {
-            List<string> opened = new List<string>();
-            HashSet<Form> seen = new HashSet<Form>();
-            foreach (Form form in Application.OpenForms)
+            return Run(action, form =>
             {
-                seen.Add(form);
-            }
+                answer(form);
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// As Run, with an answer that returns false to leave the window alone for now; it is
+        /// offered again on the next tick.
+        /// </summary>
+        public static List<string> Run(Action action, Func<Form, bool> answer)
+        {
+            List<string> opened = new List<string>();
+            HashSet<Form> seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
+            HashSet<Form> recorded = new HashSet<Form>();
             Timer timer = new Timer();
             timer.Interval = 200;
             timer.Tick += delegate
@@ -28,8 +38,14 @@ namespace BelviMex.Tests
                 {
                     if (form.Visible && seen.Add(form))
                     {
-                        opened.Add(form.GetType().Name + ": " + form.Text);
-                        answer(form);
+                        if (recorded.Add(form))
+                        {
+                            opened.Add(form.GetType().Name + ": " + form.Text);
+                        }
+                        if (!answer(form))
+                        {
+                            seen.Remove(form);
+                        }
                     }
                 }
             };
