@@ -26,9 +26,20 @@ namespace BelviMex.Tests
             return opened;
         }
 
-        private static List<string> Lines(Form waitForm)
+        /// <summary>
+        /// Leaves each WaitForm to close itself and answers the message boxes its worker raises.
+        /// </summary>
+        private static Func<Form, bool> AnswerWorker(DialogResult result)
         {
-            return Modal.Field<ListView>(waitForm, "listMessages").Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+            return form =>
+            {
+                if (form is WaitForm)
+                {
+                    return false;
+                }
+                form.Invoke(new MethodInvoker(() => form.DialogResult = result));
+                return true;
+            };
         }
 
         [Fact]
@@ -76,15 +87,7 @@ namespace BelviMex.Tests
             {
                 Device.SignOut();
                 List<string> wrongPassword = SubmitSignIn("gate", "wrong", "demo", form => !(form is WaitForm));
-                List<string> unknownDomain = SubmitSignIn("gate", "secret", "nowhere", form =>
-                {
-                    if (form is WaitForm)
-                    {
-                        return false;
-                    }
-                    form.Invoke(new MethodInvoker(() => form.DialogResult = DialogResult.OK));
-                    return true;
-                });
+                List<string> unknownDomain = SubmitSignIn("gate", "secret", "nowhere", AnswerWorker(DialogResult.OK));
 
                 Assert.Equal(new[] { "WaitForm: " }, wrongPassword);
                 Assert.Equal(2, unknownDomain.Count);
@@ -191,15 +194,7 @@ namespace BelviMex.Tests
                 Settings settings = new Settings(batch);
                 settings.Show();
 
-                List<string> opened = Modal.Run(() => Modal.Click(Modal.Field<LabelItem>(settings, "liDownload")), form =>
-                {
-                    if (form is WaitForm)
-                    {
-                        return false;
-                    }
-                    form.Invoke(new MethodInvoker(() => form.DialogResult = DialogResult.Yes));
-                    return true;
-                });
+                List<string> opened = Modal.Run(() => Modal.Click(Modal.Field<LabelItem>(settings, "liDownload")), AnswerWorker(DialogResult.Yes));
                 settings.Close();
 
                 List<ValidBarcode> stored = HHDB.Manager.ValidBarcode_List(batch.InternalID, null);
@@ -236,7 +231,7 @@ namespace BelviMex.Tests
                     {
                         return false;
                     }
-                    lines = Lines(form);
+                    lines = Modal.Field<ListView>(form, "listMessages").Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
                     close.PerformClick();
                     return true;
                 });

@@ -29,7 +29,7 @@ openssl rsa -in "$tmp/key.pem" -outform PVK -pvk-none -out "$tmp/.mono/httpliste
 cp -r "$here" "$tmp/app"
 cd "$tmp/app"
 XDG_CONFIG_HOME="$tmp" mono GateService.exe 8085 --local > "$tmp/controller.log" &
-until grep -q listening "$tmp/controller.log"; do sleep 0.2; done
+for i in $(seq 100); do grep -q listening "$tmp/controller.log" && break; sleep 0.2; done
 
 BELVIMEX_NETNS=1 DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1 \
   dotnet test "$tmp/app/BelviMex.Tests.dll" --filter "FullyQualifiedName~LocalSignIn"
