@@ -1,8 +1,9 @@
 // Stand-in for the gate service that BelviMex calls and that can't be had here: the location
 // service (Domain.svc) and the gate API (GateControl.svc, XML2 calls). It reads its users, orgs,
 // messages, batches and valid barcodes from GateService.xml beside it, keeps the user keys it
-// issues, the redemptions and the validations it has seen in memory, and computes every answer
-// from the request and that data.
+// issues, the redemptions and the validations it has seen in GateService.state.xml beside it
+// (written when they change, read back at start; delete it to start fresh), and computes every
+// answer from the request and that data.
 //
 //     mono GateService.exe [port] [--local]
 //
@@ -41,6 +42,11 @@ namespace GateService
             "MembershipEventNotAvailable", "MembershipTicketAddFailed", "BatchClosed", "ErrorOccurred", "ErrorMembership"
         };
 
+        /// <summary>
+        /// The file that keeps the user keys, redemptions and validations across a restart.
+        /// </summary>
+        private static readonly string StatePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GateService.state.xml");
+
         private static XElement data;
         private static Dictionary<string, XElement> users = new Dictionary<string, XElement>();
         private static Dictionary<XElement, DateTime> redeemed = new Dictionary<XElement, DateTime>();
@@ -49,6 +55,13 @@ namespace GateService
         public static void Main(string[] args)
         {
             data = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GateService.xml"));
+            if (File.Exists(StatePath))
+            {
+                XElement state = XElement.Load(StatePath);
+                users = state.Elements("Key").ToDictionary(k => (string)k.Attribute("id"), k => Find(k.Attribute("user")));
+                redeemed = state.Elements("Redeemed").ToDictionary(r => Find(r.Attribute("barcode")), r => (DateTime)r.Attribute("at"));
+                validations = state.Elements("Validation").Select(v => Tuple.Create(Find(v.Attribute("batch")), (string)v.Attribute("terminal"), (int)v.Attribute("code"))).ToList();
+            }
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + args.Where(a => a.All(char.IsDigit)).DefaultIfEmpty("8085").First() + "/");
             if (args.Contains("--local"))
@@ -181,6 +194,7 @@ namespace GateService
             }
             string key = Guid.NewGuid().ToString("N");
             users[key] = user;
+            Save();
             return Send(Item("AuthStatus",
                 "UserAuthenticated", true,
                 "Domain", (string)domain.Attribute("name"),
@@ -207,12 +221,36 @@ namespace GateService
                 }
             }
             validations.Add(Tuple.Create(batch, query["terminalid"], code));
+            Save();
             XElement message = domain.Elements("Message").First(m => (int)m.Attribute("code") == code);
             return Send(Item("GateControlResult",
                 "IsValid", code == 0,
                 "Code", code,
                 "ShortMessage", (string)message.Attribute("short"),
                 "Message", (string)message.Attribute("text")));
+        }
+
+        private static void Save()
+        {
+            new XElement("State",
+                users.Select(u => new XElement("Key", new XAttribute("id", u.Key), new XAttribute("user", Id(u.Value)))),
+                redeemed.Select(r => new XElement("Redeemed", new XAttribute("barcode", Id(r.Key)), new XAttribute("at", r.Value))),
+                validations.Select(v => new XElement("Validation", new XAttribute("batch", Id(v.Item1)), new XAttribute("terminal", v.Item2), new XAttribute("code", v.Item3))))
+                .Save(StatePath);
+        }
+
+        /// <summary>
+        /// Names an element of the data by the name, id or code of it and its parents, as
+        /// "demo/501/501000000001".
+        /// </summary>
+        private static string Id(XElement element)
+        {
+            return string.Join("/", element.AncestorsAndSelf().Reverse().Skip(1).Select(e => (string)(e.Attribute("name") ?? e.Attribute("id") ?? e.Attribute("code"))));
+        }
+
+        private static XElement Find(XAttribute id)
+        {
+            return data.Descendants().First(e => Id(e) == (string)id);
         }
 
         private static XElement Stats(IEnumerable<Tuple<XElement, string, int>> seen)

@@ -1,12 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using BelviMex.Forms;
 
 namespace BelviMex.Tests
 {
     /// <summary>
-    /// The gate service stand-in from stubs/, started fresh on the port settings.txt names and
+    /// The gate service stand-in from stubs/, started fresh (without the state it kept) on the port settings.txt names and
     /// stopped on Dispose.
     /// </summary>
     internal sealed class Service : IDisposable
@@ -15,6 +16,7 @@ namespace BelviMex.Tests
 
         public Service()
         {
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GateService.state.xml"));
             ProcessStartInfo start = new ProcessStartInfo("mono", "GateService.exe");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;

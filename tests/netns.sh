@@ -28,6 +28,7 @@ openssl rsa -in "$tmp/key.pem" -outform PVK -pvk-none -out "$tmp/.mono/httpliste
 # The test runs from a copy of the output folder, so its database and settings stay its own.
 cp -r "$here" "$tmp/app"
 cd "$tmp/app"
+rm -f GateService.state.xml
 XDG_CONFIG_HOME="$tmp" mono GateService.exe 8085 --local > "$tmp/controller.log" &
 for i in $(seq 100); do grep -q listening "$tmp/controller.log" && break; sleep 0.2; done
 

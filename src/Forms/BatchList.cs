@@ -33,6 +33,7 @@ namespace BelviMex.Forms
         {
             Settings settings = new Settings(null);
             settings.ShowDialog();
+            this.ListBatches();
         }
 
         private void miSignOut_Click(object sender, EventArgs e)
