@@ -133,7 +133,7 @@ namespace BelviMex
             try
             {
                 string results = MakeWebRequest(HHSettings.Manager.LocationServiceUrl + "Domain.svc/XML2/GetServiceLocations?appkey="
-                                    + HHSettings.Manager.AppKey + "&" + "domain=" + domain + "&", 0, "get service locations", out error, 
+                                    + HHSettings.Manager.AppKey + "&" + "domain=" + Uri.EscapeDataString(domain) + "&", 0, "get service locations", out error, 
                                     false, HHSettings.Manager.LocationServiceUrl);
 
                 if (error == null)
@@ -167,9 +167,9 @@ namespace BelviMex
             try
             {
                 string results = MakeWebRequest(apiURL + "GateControl.svc/XML2/AuthenticateUser?appkey="
-                                    + HHSettings.Manager.AppKey + "&" + "username=" + username
-                                    + "&" + "password=" + password + "&"
-                                    + "domain=" + domain + "&"
+                                    + HHSettings.Manager.AppKey + "&" + "username=" + Uri.EscapeDataString(username)
+                                    + "&" + "password=" + Uri.EscapeDataString(password) + "&"
+                                    + "domain=" + Uri.EscapeDataString(domain) + "&"
                                     + "deviceid=" + HHSettings.Manager.DeviceID, 0, "authenticate", out error,
                                     false, apiURL);
 

@@ -68,12 +68,11 @@ namespace BelviMex
         }
 
         /// <summary>
-        /// VoidOrCanceled is not part of this sum or any other total, so the four totals can add up
-        /// to fewer scans than were logged.
+        /// Sums the three rescan outcomes, void or canceled scans among them.
         /// </summary>
         public int ReScanTotal
         {
-            get { return AlreadyRedeemed + ValidMembershipBenefitUsed; }
+            get { return AlreadyRedeemed + ValidMembershipBenefitUsed + VoidOrCanceled; }
         }
 
         /// <summary>

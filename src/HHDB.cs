@@ -372,8 +372,8 @@ namespace BelviMex
             {
                 cmd.Parameters.Clear();
                 cmd.Parameters.Add(new SqlCeParameter("@BatchID", gb.ID));
-                cmd.Parameters.Add(new SqlCeParameter("@Description", gb.Description));
-                cmd.Parameters.Add(new SqlCeParameter("@EventName", gb.EventName));
+                cmd.Parameters.Add(new SqlCeParameter("@Description", gb.Description.Substring(0, Math.Min(gb.Description.Length, 200))));
+                cmd.Parameters.Add(new SqlCeParameter("@EventName", gb.EventName.Substring(0, Math.Min(gb.EventName.Length, 50))));
                 cmd.Parameters.Add(new SqlCeParameter("@EventDate", gb.EventDate));
                 cmd.Parameters.Add(new SqlCeParameter("@TierID", gb.TierID));
                 cmd.Parameters.Add(new SqlCeParameter("@PopulatedDateTime", gb.PopulatedDateTime));
@@ -390,8 +390,8 @@ namespace BelviMex
             SqlCeCommand cmd = new SqlCeCommand();
             cmd.CommandText = cmdBatchUpdate;
             cmd.Parameters.Add(new SqlCeParameter("@BatchID", gb.ID));
-            cmd.Parameters.Add(new SqlCeParameter("@Description", gb.Description));
-            cmd.Parameters.Add(new SqlCeParameter("@EventName", gb.EventName));
+            cmd.Parameters.Add(new SqlCeParameter("@Description", gb.Description.Substring(0, Math.Min(gb.Description.Length, 200))));
+            cmd.Parameters.Add(new SqlCeParameter("@EventName", gb.EventName.Substring(0, Math.Min(gb.EventName.Length, 50))));
             cmd.Parameters.Add(new SqlCeParameter("@EventDate", gb.EventDate));
             cmd.Parameters.Add(new SqlCeParameter("@TierID", gb.TierID));
             cmd.Parameters.Add(new SqlCeParameter("@PopulatedDateTime", gb.PopulatedDateTime));

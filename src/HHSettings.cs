@@ -123,9 +123,9 @@ namespace BelviMex
                 string line;
                 while ((line = sr.ReadLine()) != null)
                 {
-                    // Only the text between the first and second '=' is kept. For example,
-                    // "ApiUrl=a=b" yields "a". Lines without '=' are skipped.
-                    string[] properties = line.Split('=');
+                    // Only the first '=' splits the line, so "ApiUrl=a=b" yields "a=b". Lines
+                    // without '=' are skipped.
+                    string[] properties = line.Split(new char[] { '=' }, 2);
                     if (properties.Length > 1)
                     {
                         // Keys are matched case-insensitively. A repeated key lets its last line
@@ -199,7 +199,9 @@ namespace BelviMex
                 if (File.Exists(SettingsPath))
                 {
                     // The old file is kept as a backup until the new one is fully written. The
-                    // catch block uses it to restore.
+                    // catch block uses it to restore. A backup left by an earlier failed save is
+                    // older than this file, so it is dropped first.
+                    File.Delete(backupSettingsFile);
                     File.Move(SettingsPath, backupSettingsFile);
                     File.Delete(SettingsPath);
                 }
@@ -240,6 +242,7 @@ namespace BelviMex
                 }
                 if (File.Exists(backupSettingsFile))
                 {
+                    File.Delete(SettingsPath);
                     File.Move(backupSettingsFile, SettingsPath);
                 }
             }

@@ -110,6 +110,20 @@ namespace BelviMex.Tests
         }
 
         [Fact]
+        public void BatchUpdateCutsLongTextAsInsertDoes()
+        {
+            GateControlBatch batch = Device.AddBatch(2);
+            batch.Description = new string('d', 230);
+            batch.EventName = new string('e', 60);
+
+            HHDB.Manager.Batch_Update(batch, HHSettings.Manager.Domain);
+            GateControlBatch stored = HHDB.Manager.Batch_Get(batch.ID, HHSettings.Manager.Domain);
+
+            Assert.Equal(200, stored.Description.Length);
+            Assert.Equal(50, stored.EventName.Length);
+        }
+
+        [Fact]
         public void VerifyOnlyBatchRecordsScansOnTheDevice()
         {
             GateControlBatch batch = Device.AddBatch(2);
@@ -153,6 +167,8 @@ namespace BelviMex.Tests
             HHSettings.Manager.ResultVolume = Volume.MEDIUM;
             HHSettings.Manager.DownloadFirstScanValid = false;
             HHSettings.Manager.VerifyOnlyPrompt = true;
+            HHSettings.Manager.UserKey = "padded==";
+            File.WriteAllText(Path.Combine(HHSettings.Manager.AppPath, "settings_backup.txt"), string.Empty);
             Settings settings = new Settings(batch);
             settings.Show();
 
@@ -171,6 +187,7 @@ namespace BelviMex.Tests
             HHSettings saved = new HHSettings();
             Assert.True(saved.DownloadFirstScanValid);
             Assert.False(saved.VerifyOnlyPrompt);
+            Assert.Equal("padded==", saved.UserKey);
             Assert.Single(opened);
             Assert.Equal(ValidationType.OnDeviceRecord, HHSettings.Manager.ScanMode);
         }

@@ -96,6 +96,26 @@ namespace BelviMex.Tests
         }
 
         [Fact]
+        public void PasswordWithQueryCharactersSignsIn()
+        {
+            using (new Service())
+            {
+                Device.SignOut();
+                List<string> opened = SubmitSignIn("kiosk", "gate&go+1", "demo", form =>
+                {
+                    if (form is SelectOrg)
+                    {
+                        form.Close();
+                    }
+                    return !(form is WaitForm);
+                });
+
+                Assert.Equal(new[] { "WaitForm: ", "SelectOrg: ATS: Organizations" }, opened);
+                Assert.Equal(33, new HHSettings().TerminalID);
+            }
+        }
+
+        [Fact]
         public void RefreshListsTheOrgsBatchesAndRemovesStaleOnes()
         {
             using (Service service = new Service())
@@ -185,6 +205,40 @@ namespace BelviMex.Tests
         }
 
         [Fact]
+        public void CancelStopsTheUploadAtOnce()
+        {
+            using (Service service = new Service())
+            {
+                GateControlBatch batch = service.SignIn(503);
+                for (int i = 0; i < 40; i++)
+                {
+                    HHDB.Manager.ScanLog_Add(batch.InternalID, "5030000001" + i.ToString("00"), DateTime.Now, 0, -1, 2, string.Empty);
+                }
+                Scan scan = Device.OpenScan(batch);
+                Stopwatch cancel = new Stopwatch();
+                bool working = true;
+
+                Modal.Run(() => Modal.Invoke(scan, "btnUpload_Click", scan, EventArgs.Empty), form =>
+                {
+                    if (!Modal.Field<Label>(form, "lblAction").Text.StartsWith("Uploaded"))
+                    {
+                        return false;
+                    }
+                    cancel.Start();
+                    Modal.Field<Button>(form, "btnCancel").PerformClick();
+                    cancel.Stop();
+                    working = Modal.Field<System.Threading.Thread>(form, "tWork").IsAlive;
+                    return true;
+                });
+                scan.Close();
+
+                Assert.InRange(cancel.ElapsedMilliseconds, 0, 3000);
+                Assert.False(working);
+                Assert.NotEmpty(HHDB.Manager.ScanLog_List(batch.InternalID));
+            }
+        }
+
+        [Fact]
         public void DownloadUploadsPendingScansThenStoresTheBarcodes()
         {
             using (Service service = new Service())
@@ -204,6 +258,18 @@ namespace BelviMex.Tests
                 Assert.True(stored.Single(b => b.Barcode == "502000000001").RedeemedDateTime > HHSettings.Manager.SqlMinDate);
                 Assert.True(HHDB.Manager.Batch_Get(502, "demo").PopulatedDateTime > HHSettings.Manager.SqlMinDate);
             }
+
+            using (new Service())
+            {
+                Settings settings = new Settings(HHDB.Manager.Batch_Get(502, "demo"));
+                settings.Show();
+
+                List<string> opened = Modal.Run(() => Modal.Click(Modal.Field<LabelItem>(settings, "liDownload")), AnswerWorker(DialogResult.OK));
+                settings.Close();
+
+                Assert.Equal(2, opened.Count);
+                Assert.Equal(3, HHDB.Manager.ValidBarcode_List(HHDB.Manager.Batch_Get(502, "demo").InternalID, null).Count);
+            }
         }
 
         [Fact]
@@ -218,6 +284,7 @@ namespace BelviMex.Tests
                 Device.Type(scan, "999", '\r');
                 HHDB.Manager.ScanLog_Delete(batch.InternalID, 0);
                 HHDB.Manager.ScanLog_Add(batch.InternalID, "501000000003", DateTime.Now, 0, -1, 2, string.Empty);
+                HHDB.Manager.ScanLog_Add(batch.InternalID, "501000000004", DateTime.Now, 2, -1, 2, string.Empty);
                 HHSettings.Manager.TerminalID = 99;
                 ServiceError error;
                 HHWebRequester.ValidateBarcode(batch, "501000000002", out error);
@@ -239,9 +306,9 @@ namespace BelviMex.Tests
 
                 Assert.Equal(new List<string>
                 {
-                    "Main Gate", " Overall", "  Valid: 3", "  ReScan: 1", "  InValid: 1", "  Error: 0",
-                    " This Terminal", "  Valid: 2", "  ReScan: 1", "  InValid: 1", "  Error: 0",
-                    " Offline Scans:", "  Valid: 1", "  ReScan: 0", "  InValid: 0", "  Error: 0", "        "
+                    "Main Gate", " Overall", "  Valid: 3", "  ReScan: 2", "  InValid: 1", "  Error: 0",
+                    " This Terminal", "  Valid: 2", "  ReScan: 2", "  InValid: 1", "  Error: 0",
+                    " Offline Scans:", "  Valid: 1", "  ReScan: 1", "  InValid: 0", "  Error: 0", "        "
                 }, lines);
             }
         }

@@ -287,7 +287,7 @@ namespace BelviMex.Forms
                 {
                     if (HHSettings.Manager.DownloadFirstScanValid)
                     {
-                        if (barcodes != null || barcodes.Count == 0)
+                        if (barcodes == null || barcodes.Count == 0)
                         {
                             // Stores the unknown barcode as already redeemed now, with
                             // Int64.MaxValue as its print log id. A repeat scan then finds it and
@@ -724,11 +724,15 @@ namespace BelviMex.Forms
         #endregion Methods
 
         /// <summary>
-        /// Adds one to TotalStoredScanLogs for every stored log of the batch. Only codes 0, 1 and 3
-        /// also feed the valid, rescan and not-valid counts.
+        /// Counts again from zero: one in TotalStoredScanLogs for every stored log of the batch.
+        /// Only codes 0, 1 and 3 also feed the valid, rescan and not-valid counts.
         /// </summary>
         private void ResetScanLogCounts()
         {
+            ValidScanCount = 0;
+            ReScanCount = 0;
+            NotValidScanCount = 0;
+            TotalStoredScanLogs = 0;
             List<ScanLogData> logs = null;
             logs = HHDB.Manager.ScanLog_List(HHSettings.Manager.ScanningBatch.InternalID );
             if (logs != null && logs.Count > 0)

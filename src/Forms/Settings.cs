@@ -74,7 +74,7 @@ namespace BelviMex.Forms
                 if (this.currentBatch.ValidationType == 1)
                 {
                     //DB
-                    liDownload.Value = "Downloaded: " + currentBatch.PopulatedDateTime.ToString("M/d/yy h:mt");
+                    liDownload.Value = "Downloaded: " + currentBatch.PopulatedDateTime.ToString("M/d/yy h:mmt");
                 }
                 else
                 {

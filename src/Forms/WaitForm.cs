@@ -80,7 +80,14 @@ namespace BelviMex.Forms
         {
             this.SetAbort(true);
             if (this.tWork != null)
-                this.tWork.Join(5000);
+            {
+                // Messages are pumped while waiting, so the worker's Invoke calls run and it
+                // reaches its next abort check instead of blocking until the wait times out.
+                for (int waited = 0; waited < 5000 && !this.tWork.Join(50); waited += 50)
+                {
+                    Application.DoEvents();
+                }
+            }
             if (this.btnCancel.Text == "Close")
                 DialogResult = DialogResult.OK;
             else
@@ -163,6 +170,11 @@ namespace BelviMex.Forms
 						IPHostEntry ip = Dns.GetHostEntry(name);
 						for (int j = 0; j < ip.AddressList.Length; j++)
 						{
+							// Only IPv4 addresses other than loopback name a subnet to probe.
+							if (ip.AddressList[j].AddressFamily != AddressFamily.InterNetwork || IPAddress.IsLoopback(ip.AddressList[j]))
+							{
+								continue;
+							}
 							// Keeps everything up to and including the last dot, so the probe
 							// builds addresses by appending host numbers to this prefix; this
 							// assumes dotted IPv4 text.
@@ -309,6 +321,10 @@ namespace BelviMex.Forms
 								org.Domain);
 						}
 					}
+					if (err != null)
+					{
+						this.errorMessage = err.Message;
+					}
 
 				}
 				else if (this.whatToDo == MyAction.RefreshBatches)
@@ -403,6 +419,12 @@ namespace BelviMex.Forms
 							}
 
 						}
+					}
+					// err2 holds the error of whichever call failed, the message list or the
+					// batch list.
+					if (err2 != null)
+					{
+						this.errorMessage = err2.Message;
 					}
 				}
 				else if (this.whatToDo == MyAction.DownloadData)
@@ -677,12 +699,12 @@ namespace BelviMex.Forms
                 }
             }
 
-            // Old barcodes are deleted before the new list is fetched, so an empty or failed fetch
-            // leaves the batch with no valid barcodes.
-            HHDB.Manager.ValidBarcode_Delete(batch.InternalID);
+            // Old barcodes are deleted only once the new list has come back with barcodes, so an
+            // empty or failed fetch leaves the stored ones in place.
             List<ValidBarcode> results =  HHWebRequester.GetValidBarcodes(batch);
             if (results.Count > 0)
             {
+                HHDB.Manager.ValidBarcode_Delete(batch.InternalID);
                 this.UpdateMessage("  Storing " + results.Count.ToString() + " Barcodes");
                 for (int i = 0; i < results.Count; i++)
                 {
@@ -761,8 +783,8 @@ namespace BelviMex.Forms
             if (this.listMessages.InvokeRequired)
             {
                 SetAbortCallback d = new SetAbortCallback(this.SetAbort);
-                // Invoke blocks the worker until the UI thread runs the delegate; a UI thread
-                // waiting in Join would stall here until its timeout.
+                // Invoke blocks the worker until the UI thread runs the delegate, which the Cancel
+                // handler's wait leaves it free to do.
                 this.Invoke(d, new object[] { abort });
             }
             else
