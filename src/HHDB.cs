@@ -110,8 +110,8 @@ namespace BelviMex
                 cmd.Connection = conn;
                 // The rebuild script is one resource string with its statements split on '~'. Each
                 // piece runs as its own command, because one SqlCeCommand runs one statement.
-                string[] oles = Resources.HHDBRebuild.Split('~');
-                foreach (string sql in oles)
+                string[] statements = Resources.HHDBRebuild.Split('~');
+                foreach (string sql in statements)
                 {
                     // Empty pieces come from a leading, trailing or doubled '~' and are skipped,
                     // so they never reach ExecuteNonQuery.

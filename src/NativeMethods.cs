@@ -261,7 +261,7 @@ namespace BelviMex
         /// <returns>Device ID</returns>
         public static string GetDeviceID()
        {
-           int iLastError, dwGuidLow, dwGuidHigh, dwDeviceIdLow, dwDeviceIdHigh;
+           int iLastError, dwPresetIDOffset, dwPlatformIDOffset, dwPresetIDBytes, dwPlatformIDBytes;
 
            Byte[] outBuffer = new Byte[20];
 
@@ -316,17 +316,17 @@ namespace BelviMex
             // In the header after the size word, the value at 4 is a start offset into outBuffer
             // and the value at 8 is a byte count. The values at 12 and 16 play the same roles for
             // the second part.
-            dwGuidLow = BitConverter.ToInt32(outBuffer, 4);
+            dwPresetIDOffset = BitConverter.ToInt32(outBuffer, 4);
 
-            dwDeviceIdLow = BitConverter.ToInt32(outBuffer, 8);
+            dwPresetIDBytes = BitConverter.ToInt32(outBuffer, 8);
 
-            dwGuidHigh = BitConverter.ToInt32(outBuffer, 12);
+            dwPlatformIDOffset = BitConverter.ToInt32(outBuffer, 12);
            
-             dwDeviceIdHigh = BitConverter.ToInt32(outBuffer, 16);
+             dwPlatformIDBytes = BitConverter.ToInt32(outBuffer, 16);
 
 
              StringBuilder Device_ID_StringBuilder = new StringBuilder();
-             for (int i = dwGuidLow; i < dwGuidLow + dwDeviceIdLow; i++)
+             for (int i = dwPresetIDOffset; i < dwPresetIDOffset + dwPresetIDBytes; i++)
              {
 
                  // Each byte becomes two uppercase hex digits, e.g. 0x0A, 0xFF gives "0AFF". The
@@ -337,7 +337,7 @@ namespace BelviMex
 
              Device_ID_StringBuilder.Append("-");
 
-            for (int i = dwGuidHigh; i < dwGuidHigh + dwDeviceIdHigh; i++)
+            for (int i = dwPlatformIDOffset; i < dwPlatformIDOffset + dwPlatformIDBytes; i++)
               {
 
                 Device_ID_StringBuilder.Append(string.Format("{0:X2}", outBuffer[i])); }

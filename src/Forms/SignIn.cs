@@ -104,7 +104,7 @@ namespace BelviMex.Forms
         /// With KeyPreview on, the form sees these keys first. Marking them handled stops them
         /// acting on the focused control.
         /// </summary>
-        private void Scan_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void SignIn_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             switch (e.KeyCode)
             {
@@ -518,7 +518,7 @@ namespace BelviMex.Forms
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.SignIn_Paint);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.SignIn_Closing);
             this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.SignIn_KeyPress);
-            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.Scan_KeyUp);
+            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.SignIn_KeyUp);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.SignIn_KeyDown);
             this.ResumeLayout(false);
 

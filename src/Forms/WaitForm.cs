@@ -145,7 +145,7 @@ namespace BelviMex.Forms
 					// sets the first host number to probe, and an unparsable N falls back to 2.
 					if (this.Username.StartsWith("local"))
 					{
-						int firstPort = 2;
+						int firstHost = 2;
 						if (this.Username.IndexOf(":") > 0)
 						{
 							string[] user = this.Username.Split(':');
@@ -153,11 +153,11 @@ namespace BelviMex.Forms
 							{
 								try
 								{
-									firstPort = int.Parse(user[1]);
+									firstHost = int.Parse(user[1]);
 								}
 								catch
 								{
-									firstPort = 2;
+									firstHost = 2;
 								}
 							}
 						}
@@ -179,9 +179,9 @@ namespace BelviMex.Forms
 							// builds addresses by appending host numbers to this prefix; this
 							// assumes dotted IPv4 text.
 							string ipSubnet = ip.AddressList[j].ToString().Substring(0, ip.AddressList[j].ToString().LastIndexOf('.') + 1);
-							// Probes at most 50 consecutive host numbers from firstPort and never
+							// Probes at most 50 consecutive host numbers from firstHost and never
 							// goes past 254, so a start of 230 checks only 230 to 254.
-							for (int i = firstPort; i < (firstPort + 50) && i < 255; i++)
+							for (int i = firstHost; i < (firstHost + 50) && i < 255; i++)
 							{
 								this.UpdateMessage("Checking IP: " + ipSubnet + i.ToString());
 								ServiceError err = null;
