@@ -19,7 +19,7 @@ namespace BelviMex
             {
                 // The database path is read once, on first access. Later changes to
                 // HHSettings.Manager.AppPath do not move the database for this process.
-                if (HHDB._manager == null) HHDB._manager = new HHDB(global::BelviMex.HHSettings.Manager.AppPath);
+                if (HHDB._manager == null) HHDB._manager = new HHDB(HHSettings.Manager.AppPath);
                 return _manager;
             }
         }
@@ -512,7 +512,7 @@ namespace BelviMex
         public List<ScanLogData> ScanLog_List(int internalBatchID)
         {
             // -1 and null are the "no filter" values that the private overload checks for.
-            return ScanLog_List(internalBatchID, -1, (string)null);
+            return ScanLog_List(internalBatchID, -1, null);
         }
         /// <summary>
         /// Lists a batch's scan logs that carry the given return code. A negative code lists them
@@ -520,7 +520,7 @@ namespace BelviMex
         /// </summary>
         public List<ScanLogData> ScanLog_List(int internalBatchID, int returnCode)
         {
-            return ScanLog_List(internalBatchID, returnCode, (string)null);
+            return ScanLog_List(internalBatchID, returnCode, null);
         }
         /// <summary>
         /// Lists a batch's scan logs for one barcode. A null or empty barcode lists them all.

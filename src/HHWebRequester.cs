@@ -432,15 +432,9 @@ namespace BelviMex
         public static bool State()
         {
             // Local Vars
-            InternetConnectionState_e flags =(InternetConnectionState_e)0;
+            InternetConnectionState_e flags = 0;
 
-            bool bConn = InternetGetConnectedState(ref flags, 0);
-
-            string results = bConn.ToString();
-
-            results += "\n\n" + flags.ToString();
-            
-            return bConn;
+            return InternetGetConnectedState(ref flags, 0);
         }
 
         /// <summary>
@@ -487,10 +481,8 @@ namespace BelviMex
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {  // Failed
-                    string msg = ex.Message;
-
                     res = false;
                 }
                 finally

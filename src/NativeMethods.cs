@@ -353,18 +353,14 @@ namespace BelviMex
         /// <returns>System time</returns>
         public static DateTime GetTime()
         {
-            SYSTEMTIME _st;
-
-            _st = new SYSTEMTIME();
+            SYSTEMTIME _st = new SYSTEMTIME();
 
             // GetSystemTime returns UTC, not local time.
             GetSystemTime(ref _st);
 
             // Milliseconds and wDayOfWeek are dropped, and the DateTime Kind is Unspecified
             // although the value is UTC. The constructor throws if any field is out of range.
-            DateTime dtPct = new DateTime(_st.wYear, _st.wMonth, _st.wDay, _st.wHour, _st.wMinute, _st.wSecond);
-            
-            return dtPct ;
+            return new DateTime(_st.wYear, _st.wMonth, _st.wDay, _st.wHour, _st.wMinute, _st.wSecond);
         
         }
 

@@ -584,8 +584,7 @@ namespace BelviMex.Forms
 
         void PowerManagement_PowerUp()
         {
-            bool result = NativeMethods.AmIActive(this.Handle);
-            if (!result)
+            if (!NativeMethods.AmIActive(this.Handle))
             {
                 this.Activate();
             }
@@ -733,8 +732,7 @@ namespace BelviMex.Forms
             ReScanCount = 0;
             NotValidScanCount = 0;
             TotalStoredScanLogs = 0;
-            List<ScanLogData> logs = null;
-            logs = HHDB.Manager.ScanLog_List(HHSettings.Manager.ScanningBatch.InternalID );
+            List<ScanLogData> logs = HHDB.Manager.ScanLog_List(HHSettings.Manager.ScanningBatch.InternalID );
             if (logs != null && logs.Count > 0)
             {
                 foreach (ScanLogData data in logs)

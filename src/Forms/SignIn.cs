@@ -149,7 +149,7 @@ namespace BelviMex.Forms
 
             // The third argument uses the untrimmed user name, so leading spaces before "local"
             // make it false, while the fields below are trimmed.
-            WaitForm wt = new WaitForm(WaitForm.MyAction.Authenticate,(GateControlBatch)null, txtUserName.Text.StartsWith("local"));
+            WaitForm wt = new WaitForm(WaitForm.MyAction.Authenticate, null, txtUserName.Text.StartsWith("local"));
 
             wt.Username = txtUserName.Text.Trim();
             wt.Password = txtPassword.Text.Trim();

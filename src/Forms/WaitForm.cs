@@ -867,8 +867,7 @@ namespace BelviMex.Forms
                     {
                         // Rounds up so any progress shows at least 1 percent; part must not exceed
                         // total or the value leaves the bar's 0 to 100 range.
-                        int perc = (int)(Math.Ceiling((double)((double)part / (double)total * 100)));
-                        this.progressBar1.Value = perc;
+                        this.progressBar1.Value = (int)Math.Ceiling((double)part / total * 100);
                     }
                 }
             }
