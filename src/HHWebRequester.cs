@@ -650,7 +650,7 @@ namespace BelviMex
             EventName = string.Empty;
             Description = string.Empty;
 
-            _PopulatedDateTime = new DateTime(1753, 1, 1);
+            _PopulatedDateTime = HHSettings.Manager.SqlMinDate;
         }
 
         public GateControlBatch(DataRow dr)

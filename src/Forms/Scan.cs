@@ -117,12 +117,12 @@ namespace BelviMex.Forms
 
                 // Batch ValidationType 2 maps to record-only and 1 to the downloaded list; any
                 // other value means live validation.
-                if (HHSettings.Manager.ScanningBatch.ValidationType == 2)
+                if (HHSettings.Manager.ScanningBatch.ValidationType == (int)ValidationType.OnDeviceRecord)
                 {
                     HHSettings.Manager.ScanMode = ValidationType.OnDeviceRecord;
                     lblScanType.Text = "Validation Type : Verify Only";
                 }
-                else if (HHSettings.Manager.ScanningBatch.ValidationType == 1)
+                else if (HHSettings.Manager.ScanningBatch.ValidationType == (int)ValidationType.OnDeviceValidate)
                 {
                     HHSettings.Manager.ScanMode = ValidationType.OnDeviceValidate;
                     lblScanType.Text = "Validation Type : Download";

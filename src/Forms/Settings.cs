@@ -71,7 +71,7 @@ namespace BelviMex.Forms
 
                 // ValidationType 1 keeps the download row and shows when the batch was populated.
                 // Any other value hides that row.
-                if (this.currentBatch.ValidationType == 1)
+                if (this.currentBatch.ValidationType == (int)ValidationType.OnDeviceValidate)
                 {
                     //DB
                     liDownload.Value = "Downloaded: " + currentBatch.PopulatedDateTime.ToString("M/d/yy h:mmt");
@@ -89,7 +89,7 @@ namespace BelviMex.Forms
                 }
 
                 // Only type 0 gets a scan mode switch. Every other type hides it.
-                if (this.currentBatch.ValidationType == 0)
+                if (this.currentBatch.ValidationType == (int)ValidationType.Live)
                 {
                     this.liChangeMode.Visible = true;
                     if (HHSettings.Manager.ScanMode == ValidationType.Live)
@@ -192,7 +192,7 @@ namespace BelviMex.Forms
         /// </summary>
         private void liChangeMode_Click(object sender, EventArgs e)
         {
-            if (HHSettings.Manager.ScanningBatch.ValidationType == 0)
+            if (HHSettings.Manager.ScanningBatch.ValidationType == (int)ValidationType.Live)
             {
                 //Web Mode
                 if (HHSettings.Manager.ScanMode == ValidationType.OnDeviceRecord)
