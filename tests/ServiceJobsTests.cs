@@ -302,7 +302,33 @@ namespace BelviMex.Tests
                     close.PerformClick();
                     return true;
                 });
+
+                // Cancel while the figures still load: the form closes with Cancel and the
+                // worker is over by then, so nothing is left to call the closed form.
+                Exception lost = null;
+                UnhandledExceptionEventHandler record = (sender, e) => lost = (Exception)e.ExceptionObject;
+                AppDomain.CurrentDomain.UnhandledException += record;
+                Form cancelled = null;
+                Modal.Run(() => Modal.Invoke(scan, "btnStats_Click", scan, EventArgs.Empty), form =>
+                {
+                    if (Modal.Field<ListView>(form, "listMessages").Items.Count < 2)
+                    {
+                        return false;
+                    }
+                    cancelled = form;
+                    Modal.Field<Button>(form, "btnCancel").PerformClick();
+                    return true;
+                });
+                System.Threading.Thread worker = Modal.Field<System.Threading.Thread>(cancelled, "tWork");
+                for (int waited = 0; waited < 15000 && worker.IsAlive; waited += 100)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(100);
+                }
+                AppDomain.CurrentDomain.UnhandledException -= record;
                 scan.Close();
+                Assert.Null(lost);
+                Assert.Equal(DialogResult.Cancel, cancelled.DialogResult);
 
                 Assert.Equal(new List<string>
                 {

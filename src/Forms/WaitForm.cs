@@ -618,7 +618,7 @@ namespace BelviMex.Forms
 											rescan = stats[1].ReScanTotal + offLineStats.ReScanTotal;
 											invalid = stats[1].InValidTotal + offLineStats.InValidTotal;
 											error = stats[1].ErrorTotal + offLineStats.ErrorTotal;
-											Thread.Sleep(5000);
+											this.PauseUnlessAborted(5000);
 											this.UpdateMessage(" This Terminal");
 											this.UpdateMessage("  Valid: " + valid.ToString());
 											this.UpdateMessage("  ReScan: " + rescan.ToString());
@@ -639,7 +639,7 @@ namespace BelviMex.Forms
 								this.UpdateProgressBar(75, 100);
 								if (offLogs.Count > 0)
 								{
-									Thread.Sleep(5000);
+									this.PauseUnlessAborted(5000);
 									this.UpdateMessage(" Offline Scans:");
 									this.UpdateMessage("  Valid: " + offLineStats.ValidTotal.ToString());
 									this.UpdateMessage("  ReScan: " + offLineStats.ReScanTotal.ToString());
@@ -764,6 +764,16 @@ namespace BelviMex.Forms
         }
 
 
+        // The stats pauses end early once the user cancels, so the Cancel handler's wait sees the
+        // worker finish before the form closes.
+        private void PauseUnlessAborted(int milliseconds)
+        {
+            for (int waited = 0; waited < milliseconds && !this.AbortNow; waited += 50)
+            {
+                Thread.Sleep(50);
+            }
+        }
+
 		private void Filler(int howmany)
 		{
 			for (int i = 0; i < howmany; i++)
@@ -810,9 +820,8 @@ namespace BelviMex.Forms
 				// This sleep runs on the UI thread and freezes the form briefly.
 				Thread.Sleep(250);
                 // Stats stay on screen for the user to read and close; other actions close the
-                // dialog themselves unless the user cancelled, in which case the Cancel handler
-                // sets the result.
-                if (this.whatToDo == MyAction.BatchStats)
+                // dialog themselves. After a Cancel, the Cancel handler sets the result.
+                if (this.whatToDo == MyAction.BatchStats && !this.AbortNow)
                 {
                     this.btnCancel.Text = "Close";
                 }
