@@ -7,8 +7,8 @@ using BelviMex.Forms;
 namespace BelviMex.Tests
 {
     /// <summary>
-    /// The gate service stand-in from stubs/, started fresh (without the state it kept) on the port settings.txt names and
-    /// stopped on Dispose.
+    /// The gate service stand-in from stubs/, started fresh (without the state it kept) on the
+    /// port settings.txt names and stopped on Dispose.
     /// </summary>
     internal sealed class Service : IDisposable
     {
